@@ -64,7 +64,7 @@ namespace ZalviMex
             lMessageType = new Label();
             lMessageText = new Label();
             // A smaller font is used on the sp2003 platform so the text fits its smaller screen.
-            if (AlbeDex.Platform == AlbeDex.PplatformType.sp2003)
+            if (AlbeDex.Platform == AlbeDex.Platforms.SmartPhone)
             {
                 lMessageType.Font = new Font("Verdana", 9,FontStyle.Bold);
                 lMessageText.Font = new Font("Verdana", 9,FontStyle.Regular);

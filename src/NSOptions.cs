@@ -121,7 +121,7 @@ namespace ZalviMex {
 				// otherwise each language change would add another subscription.
 				mbHandler = new NSMessageBox.MessageBoxClosedHandler(self_MessageBoxClosed);
 				NSMessageBox.self.MessageBoxClosed += mbHandler;
-				NSMessageBox.Show(this, MultiLang.LangItem("language_change"), MessageBoxButtons.AbortRetryIgnore);
+				NSMessageBox.Show(this, MultiLang.LangItem("language_change"), NSMessageBox.MessageTypes.Info);
 			}
 			else 
 	            OnOptionsClosed(true);
@@ -276,7 +276,7 @@ namespace ZalviMex {
 					case "checkbox"			: curHeight = BuildCheckboxItem   (name, curHeight, defValue) + 4; 	break;
 					// Number fields are built only on this platform; elsewhere the item is skipped
 					// and takes no vertical space.
-					case "numericupdown"	: if (AlbeDex.Platform == AlbeDex.Platforms.P2003)
+					case "numericupdown"	: if (AlbeDex.Platform == AlbeDex.Platforms.PocketPC)
 												curHeight = BuildUpDownItem	  (name, appendix, curHeight, defValue) + 4; break;
 					case "staticlist" 		: curHeight = BuildStaticListItem (name, appendix, curHeight, defValue, dependentOn) + 4; break;
 				}
