@@ -577,6 +577,7 @@ namespace ZalviMex
             }
             else if (HeaderActive)
             {
+                OnHeaderMouseMoveInternal(new Point(e.X, e.Y));
             }
             else
             {
@@ -695,6 +696,7 @@ namespace ZalviMex
             }
             else if (HeaderActive)
             {
+                OnHeaderMouseUpInternal(new Point(e.X, e.Y));
             }
             else
             {
