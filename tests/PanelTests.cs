@@ -54,6 +54,7 @@ public class PanelTests
 
 			options.OptionsMenu.MenuItems[0].PerformClick();
 			Assert.True(NSOptions.getBoolValue("sound"));
+			Assert.Equal("loud", NSOptions.getStrValue("volume"));
 			Assert.True(closed);
 		}
 	}
