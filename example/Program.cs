@@ -120,10 +120,7 @@ namespace Example
 
 		static void OptionsClosed(object sender, OptionsClosedArgs e)
 		{
-			options.Visible = false;
-			list.Visible = true;
-			form.Menu = mainMenu;
-			list.Focus();
+			ShowList(options);
 		}
 
 		static void ShowHelp(object sender, EventArgs e)
@@ -135,7 +132,12 @@ namespace Example
 
 		static void HelpClosed(object sender, HelpClosedArgs e)
 		{
-			help.Visible = false;
+			ShowList(help);
+		}
+
+		static void ShowList(Control panel)
+		{
+			panel.Visible = false;
 			list.Visible = true;
 			form.Menu = mainMenu;
 			list.Focus();
