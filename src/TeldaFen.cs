@@ -943,10 +943,9 @@ namespace ZalviMex
                 // The runner's top is the arrow bottom plus the scrolled pixels scaled into
                 // workHeight. Example: header 20, arrow 25, FullHeight 1000, paintArea.Height 320,
                 // so 700 scrollable pixels; at CurrentYposition 350 and workHeight 250 the runner
-                // sits at 20 + 25 + 125 = 170. The divisor is zero when the list is exactly as
-                // tall as the area below the header.
+                // sits at 20 + 25 + 125 = 170.
                 runnerDst.Y = headerHeight + arrowUpDst.Height + CurrentYposition * workHeight /
-                    (FullHeight - paintArea.Height + headerHeight);
+                    Math.Max(1, FullHeight - paintArea.Height + headerHeight);
                 runnerSrc.Y = runnerSrc.X = 0;
 
                 // If the runner would sit above the up arrow, the position is invalid, so the list

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using ZalviMex;
@@ -135,6 +136,15 @@ public class ListTests : IDisposable
 		Assert.Equal(new[] { 0, 1, 2 }, drawn);
 		Assert.Equal(new Size(240, 16), headerSize);
 		Assert.Equal(new Size(240, 260), emptySize);
+	}
+
+	[Fact]
+	public void ListExactlyFillingTheAreaDrawsEveryRow()
+	{
+		drawn.Clear();
+		// 19 rows of 16 pixels fill the 304 pixels below the 16 pixel header.
+		list.Init(16, 19, 16, Color.White, true, false);
+		Assert.Equal(Enumerable.Range(0, 19), drawn);
 	}
 
 	[Fact]
