@@ -201,6 +201,7 @@ namespace ZalviMex {
 				for (int i = 0; i < pages.Count; i++)
 					ActivatePage(i);
 				CompleteFirstTime = false;
+				firstTimeStart = false;
 			}
 			CurrentPage = 0;
             ActivatePage(CurrentPage);

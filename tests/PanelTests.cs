@@ -56,6 +56,10 @@ public class PanelTests
 			Assert.True(NSOptions.getBoolValue("sound"));
 			Assert.Equal("loud", NSOptions.getStrValue("volume"));
 			Assert.True(closed);
+
+			// A rebuild in the same first run writes no defaults over what was saved.
+			options.InitControl(Pages);
+			Assert.True(NSOptions.getBoolValue("sound"));
 		}
 	}
 
