@@ -384,6 +384,7 @@ namespace ZalviMex {
 			if (!isChanged) {
 				// Äö¸Þ¹Ú½ºÀÇ »ý¼º 
 				cl = new ComboBox();
+				cl.DropDownStyle = ComboBoxStyle.DropDownList;
 				cl.Font = new Font("Verdana", 10, FontStyle.Regular);
 				entry.control = cl;
 				cl.SelectedValueChanged += new EventHandler(ValueChanged);
@@ -537,6 +538,7 @@ namespace ZalviMex {
 			ComboBox langCombo;
 			if (!isChanged) {
 				langCombo = new ComboBox();
+				langCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 				langCombo.Font = new Font("Verdana", 10, FontStyle.Regular);
 				entry.control = langCombo;
 				string[] langsAvil = MultiLang.AvailableLanguages();

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZalviMex;
@@ -31,6 +32,15 @@ public class PanelTests
 		options.SetVisible();
 		form.Menu = options.OptionsMenu;
 		return options;
+	}
+
+	/// <summary>
+	/// The Enter key's character, as Mono's combo box gets it from the keyboard.
+	/// </summary>
+	static void PressEnter(ComboBox box)
+	{
+		object[] args = { Message.Create(box.Handle, 0x0102, (IntPtr)13, IntPtr.Zero) };
+		typeof(ComboBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, args);
 	}
 
 	[Fact]
@@ -109,13 +119,18 @@ public class PanelTests
 	}
 
 	[Fact]
-	public void ChangedLanguageIsSavedAndShowsTheNoticeBeforeClosing()
+	public void ChoicesConfirmedWithEnterAreSavedAndAChangedLanguageShowsTheNoticeBeforeClosing()
 	{
 		using (Form form = Host.Start()) {
 			NSOptions options = ShowOptions(form, Pages);
-			Host.Find<ComboBox>(options)[0].SelectedItem = "German";
+			ComboBox[] boxes = Host.Find<ComboBox>(options);
+			boxes[0].SelectedItem = "German";
+			boxes[1].SelectedIndex = 0;
+			foreach (ComboBox box in boxes)
+				PressEnter(box);
 			options.OptionsMenu.MenuItems[0].PerformClick();
 			Assert.Equal("German", NSOptions.getStrValue("language"));
+			Assert.Equal("quiet", NSOptions.getStrValue("volume"));
 			Assert.Equal("Hilfe", MultiLang.LangItem("Help"));
 			Assert.Null(closed);
 			Assert.True(NSMessageBox.self.Visible);
