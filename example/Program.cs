@@ -67,12 +67,14 @@ namespace Example
 		/// <summary>
 		/// Under Mono the options page is built once the form has its window (a hidden panel
 		/// whose window came first is never shown again) and while it is visible (a hidden
-		/// list box does not take its saved choice).
+		/// list box does not take its saved choice). Hiding it does not take the focus from its
+		/// first box, so the list is given the focus.
 		/// </summary>
 		static void FormLoad(object sender, EventArgs e)
 		{
 			options.InitControl(NSResources.GetText("options.xml"));
 			options.Visible = false;
+			form.ActiveControl = list;
 		}
 
 		static void AddMenuItem(string tag, EventHandler click)
