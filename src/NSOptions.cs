@@ -472,10 +472,6 @@ namespace ZalviMex {
                 updown = new NumericUpDown();
                 updown.Font = new Font("Verdana", 10, FontStyle.Regular);
                 entry.control = updown;
-                // The saved value is applied before minvalue and maxvalue from the appendix are
-                // set, so it must lie within the control's default range.
-                updown.Value = getIntValue(entry.name);
-                updown.ValueChanged += new EventHandler(ValueChanged);
 				// appendix ¸µÅ© ±¸Çö
 				XmlDocument xmlDoc = new XmlDocument();
 				xmlDoc.LoadXml(Appendix);
@@ -486,6 +482,10 @@ namespace ZalviMex {
 						case "maxvalue" : updown.Maximum = Convert.ToInt32(xn.InnerText); break;
 					}
 				}
+                // The saved value is applied once minvalue and maxvalue from the appendix are set;
+                // one outside them shows as the nearer limit.
+                updown.Value = Math.Min(Math.Max(getIntValue(entry.name), updown.Minimum), updown.Maximum);
+                updown.ValueChanged += new EventHandler(ValueChanged);
             } else
                 updown = (NumericUpDown) entry.control;
             // The number field fills the space right of the label. For example, with a width of

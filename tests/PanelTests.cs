@@ -13,8 +13,8 @@ public class PanelTests
 		<item><type>checkbox</type><name>sound</name><default_value>false</default_value></item>
 		<item><type>staticlist</type><name>volume</name><default_value>loud</default_value><dependent_on>sound</dependent_on>
 			<appendix><listitem>quiet</listitem><listitem>loud</listitem></appendix></item>
-		<item><type>numericupdown</type><name>level</name><default_value>3</default_value>
-			<appendix><minvalue>1</minvalue><maxvalue>5</maxvalue></appendix></item>
+		<item><type>numericupdown</type><name>level</name><default_value>150</default_value>
+			<appendix><minvalue>1</minvalue><maxvalue>200</maxvalue></appendix></item>
 	</page>
 	<page name='page_dates'>
 		<item><type>date</type><name>birthday</name><default_value>20240105</default_value></item>
@@ -89,9 +89,10 @@ public class PanelTests
 		try {
 			using (Form form = Host.Start()) {
 				NumericUpDown level = Host.Find<NumericUpDown>(ShowOptions(form, Pages)).Single();
-				Assert.Equal(3, level.Value);
+				// The saved 150 lies past the control's own range of 0 to 100.
+				Assert.Equal(150, level.Value);
 				Assert.Equal(1, level.Minimum);
-				Assert.Equal(5, level.Maximum);
+				Assert.Equal(200, level.Maximum);
 			}
 		} finally {
 			Host.SetPlatform(-1);
