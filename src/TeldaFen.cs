@@ -366,9 +366,9 @@ namespace ZalviMex
             if (paintArea.Height == 0 || paintArea.Width == 0)
                 return;
 
-            // Presses in the scroll bar column below the header are handled as arrow, runner or
-            // page clicks. A page click moves by the number of whole rows that fit.
-            if (scrollBar && e.Y > headerHeight && e.X > paintArea.Width - scrollBarWidth)
+            // Where the scroll bar is drawn, presses in its column below the header are handled as
+            // arrow, runner or page clicks. A page click moves by the number of whole rows that fit.
+            if (scrollBar && paintArea.Height < FullHeight && e.Y > headerHeight && e.X > paintArea.Width - scrollBarWidth)
             {
                 ScrollBarActive = true;
 
@@ -675,7 +675,7 @@ namespace ZalviMex
             }
             else
             {
-                StartItem = EndItem - fullCount;
+                StartItem = EndItem - fullCount + 1;
                 StartItemOffset = 0;
             }
         }

@@ -126,7 +126,7 @@ public class ListTests : IDisposable
 	}
 
 	[Fact]
-	public void ShortListDrawsRowsHeaderAndEmptySpaceThroughTheHost()
+	public void ShortListDrawsRowsHeaderAndEmptySpaceThroughTheHostAndRowsTakeTapsWhereNoBarIsDrawn()
 	{
 		Size headerSize = Size.Empty, emptySize = Size.Empty;
 		list.OnDrawHeader += (s, e) => headerSize = e.size;
@@ -136,15 +136,24 @@ public class ListTests : IDisposable
 		Assert.Equal(new[] { 0, 1, 2 }, drawn);
 		Assert.Equal(new Size(240, 16), headerSize);
 		Assert.Equal(new Size(240, 260), emptySize);
+
+		Mouse("Down", 235, 30);
+		Mouse("Up", 235, 30);
+		Assert.Equal(new[] { 0 }, soft);
 	}
 
 	[Fact]
-	public void ListExactlyFillingTheAreaDrawsEveryRow()
+	public void ListExactlyFillingTheAreaDrawsEveryRowAndTheEndShowsTheLastRowInFull()
 	{
 		drawn.Clear();
 		// 19 rows of 16 pixels fill the 304 pixels below the 16 pixel header.
 		list.Init(16, 19, 16, Color.White, true, false);
 		Assert.Equal(Enumerable.Range(0, 19), drawn);
+
+		list.Init(16, 30, 16, Color.White, true, false);
+		for (int i = 0; i < 30; i++)
+			Key(Keys.Down);
+		Assert.Equal(11, drawn[0]);
 	}
 
 	[Fact]
