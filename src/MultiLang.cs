@@ -104,6 +104,7 @@ namespace ZalviMex
                         streamLang = myAssembly.GetManifestResourceStream(NMSpace + ".lang." + sline);
                         document = new XmlDocument();
                         document.Load(streamLang);
+                        streamLang.Close();
                         root = document.DocumentElement;
                         // itemsCount keeps the child count of the first readable built-in file
                         // only.
@@ -116,6 +117,7 @@ namespace ZalviMex
                     }
                     catch { }
                 }
+                srLangFiles.Close();
 
                 // No language is active until SetLanguage succeeds.
                 currentLanguage = -1;

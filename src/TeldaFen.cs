@@ -585,7 +585,7 @@ namespace ZalviMex
                 CurrentItem = -1;
 
                 // The finger moved down, so the content follows it and the earlier items come into
-                // view. Crossing a row boundary moves to the previous item and adds eh to the
+                // view. Each row boundary crossed moves to the previous item and adds eh to the
                 // offset.
                 if (e.Y > mouseDownY)       // - scroll up
                 {
@@ -594,8 +594,8 @@ namespace ZalviMex
 
                     if (StartItemOffset < 0)
                     {
-                        StartItem--;
-                        StartItemOffset += eh;
+                        StartItem -= (eh - 1 - StartItemOffset) / eh;
+                        StartItemOffset = (StartItemOffset % eh + eh) % eh;
 
                         if (StartItemOffset < 0) StartItemOffset = 0;
                         if (StartItem < 0)
@@ -700,10 +700,10 @@ namespace ZalviMex
             }
             else
             {
-                // A release within 8 pixels of the press counts as a tap and selects the item
-                // under the pointer. Larger moves count as a drag and leave the selection as the
-                // drag cleared it.
-                if (Math.Abs(mouseInitialDownY - e.Y) < 8)
+                // A release within 8 pixels of the press over a row counts as a tap and selects the
+                // item under the pointer. Larger moves count as a drag and leave the selection as
+                // the drag cleared it.
+                if (Math.Abs(mouseInitialDownY - e.Y) < 8 && StartItem + (e.Y + StartItemOffset - headerHeight) / eh < count)
                 {
                     CurrentItem = StartItem + (e.Y + StartItemOffset - headerHeight) / eh;
                     redraw = true;
@@ -978,7 +978,11 @@ namespace ZalviMex
 
                 // The back buffer is only reallocated when the control size changes.
                 if (!(bmpList != null && bmpList.Height == paintArea.Height && bmpList.Width == paintArea.Width))
+                {
+                    if (bmpList != null)
+                        bmpList.Dispose();
                     bmpList = new Bitmap(paintArea.Width, paintArea.Height);
+                }
 
                 // Everything is drawn into bmpList first and copied to the screen in one DrawImage
                 // call, which avoids flicker.
@@ -1062,6 +1066,8 @@ namespace ZalviMex
                     if (!(bmpFreeSpace != null && bmpFreeSpace.Height == paintArea.Height-FullHeight &&
                         bmpFreeSpace.Width == paintArea.Width))
                     {
+                        if (bmpFreeSpace != null)
+                            bmpFreeSpace.Dispose();
                         bmpFreeSpace = new Bitmap(paintArea.Width, paintArea.Height - FullHeight);
                     }
 
