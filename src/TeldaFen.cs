@@ -594,10 +594,10 @@ namespace ZalviMex
 
                     if (StartItemOffset < 0)
                     {
-                        StartItem -= (eh - 1 - StartItemOffset) / eh;
-                        StartItemOffset = (StartItemOffset % eh + eh) % eh;
+                        int rows = (eh - 1 - StartItemOffset) / eh;
+                        StartItem -= rows;
+                        StartItemOffset += eh * rows;
 
-                        if (StartItemOffset < 0) StartItemOffset = 0;
                         if (StartItem < 0)
                         {
                             StartItem = 0;
@@ -703,9 +703,10 @@ namespace ZalviMex
                 // A release within 8 pixels of the press over a row counts as a tap and selects the
                 // item under the pointer. Larger moves count as a drag and leave the selection as
                 // the drag cleared it.
-                if (Math.Abs(mouseInitialDownY - e.Y) < 8 && StartItem + (e.Y + StartItemOffset - headerHeight) / eh < count)
+                int num = StartItem + (e.Y + StartItemOffset - headerHeight) / eh;
+                if (Math.Abs(mouseInitialDownY - e.Y) < 8 && num < count)
                 {
-                    CurrentItem = StartItem + (e.Y + StartItemOffset - headerHeight) / eh;
+                    CurrentItem = num;
                     redraw = true;
                 }
             }
