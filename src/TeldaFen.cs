@@ -173,9 +173,9 @@ namespace ZalviMex
         public void Set2Start()
         {
             SetToStart();
-            // Platform 2 starts with the first item selected, while other platforms start with no
+            // SmartPhone starts with the first item selected, while other platforms start with no
             // selection.
-            if (AlbeDex.Platform == 2)
+            if (AlbeDex.Platform == AlbeDex.Platforms.SmartPhone)
                 CurrentItem = 0;
             else
                 CurrentItem = -1;
