@@ -1073,7 +1073,7 @@ namespace ZalviMex
                     }
 
                     Graphics bmpDraw = Graphics.FromImage(bmpFreeSpace);
-                    OnDrawListItemInternal(ref bmpDraw, bmpFreeSpace.Width, bmpFreeSpace.Height);
+                    OnDrawEmptySpaceInternal(ref bmpDraw, bmpFreeSpace.Width, bmpFreeSpace.Height);
                     bmpDraw.Dispose();
                   
                     destRect.X = 0;
@@ -1120,10 +1120,9 @@ namespace ZalviMex
         }
 
         /// <summary>
-        /// Despite its name, this overload raises OnDrawEmptySpace for the area below the last
-        /// item.
+        /// Raises OnDrawEmptySpace for the area below the last item.
         /// </summary>
-        protected virtual void OnDrawListItemInternal(ref Graphics g, int width, int height)
+        protected virtual void OnDrawEmptySpaceInternal(ref Graphics g, int width, int height)
         {
             if (OnDrawEmptySpace == null)
                 return;
