@@ -309,7 +309,7 @@ namespace ZalviMex
         /// </summary>
         private void UpDownTimer_Tick(object sender, EventArgs e)
         {
-            bool isTop = false;
+            bool atEnd = false;
             UpDownTimer.Enabled = false;
 
             // for version with listviews in two nested panels it's needed to
@@ -322,7 +322,7 @@ namespace ZalviMex
                 if (StartItem < 0)
                 {
                     SetToStart();
-                    isTop = true;
+                    atEnd = true;
                 }
                 redraw = true;
             }
@@ -332,7 +332,7 @@ namespace ZalviMex
                 if (listTooHigh())
                 {
                     SetToEnd();
-                    isTop = true;
+                    atEnd = true;
                 }
                 redraw = true;
             }
@@ -343,7 +343,7 @@ namespace ZalviMex
                 DrawList(ref g);
                 g.Dispose();
 
-                if (!isTop)
+                if (!atEnd)
                 {
                     UpDownTimer.Interval = 50;
                     UpDownTimer.Enabled = true;
@@ -554,7 +554,7 @@ namespace ZalviMex
                         // height to runner travel. Example: 700 scrollable pixels over a
                         // workHeight of 250 turns a 10 pixel drag into 28 pixels of list movement.
                         dy = (int)Math.Round((double)
-                            (FullHeight - paintArea.Height + headerHeight) * dy / (double)workHeight);
+                            (FullHeight - paintArea.Height + headerHeight) * dy / workHeight);
 
                         pos = CurrentPositionInitial + dy;
                         if (pos < 0)
@@ -581,7 +581,6 @@ namespace ZalviMex
             }
             else
             {
-                int old = StartItemOffset;
                 CurrentItem = -1;
 
                 // The finger moved down, so the content follows it and the earlier items come into
