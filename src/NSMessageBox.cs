@@ -147,7 +147,7 @@ namespace ZalviMex
                 lastCaller.Visible = true;
                 lastCaller = null;
             }
-            if (self.q != null)
+            if (self.messageBoxClosed != null)
             {
                 self.OnMessageBoxClosed(DialogResult.No);
             }
@@ -162,7 +162,7 @@ namespace ZalviMex
                 lastCaller.Visible = true;
                 lastCaller = null;
             }
-            if (self.q != null)
+            if (self.messageBoxClosed != null)
             {
                 self.OnMessageBoxClosed(DialogResult.Yes);
             }
@@ -178,7 +178,7 @@ namespace ZalviMex
                 lastCaller.Visible = true;
                 lastCaller = null;
             }
-            if (self.q != null)
+            if (self.messageBoxClosed != null)
             {
                 self.OnMessageBoxClosed(DialogResult.OK);
             }
@@ -192,7 +192,7 @@ namespace ZalviMex
         public static void Show(object sender, string text, int mbType)
         {
             menuStorage = mainForm.Menu;
-            if (sender != (object)mainForm)
+            if (sender != mainForm)
             {
                 lastCaller = (Control)sender;
                 lastCaller.Visible = false;
@@ -202,25 +202,25 @@ namespace ZalviMex
             // An mbType outside MessageTypes leaves the menu, texts and icon unchanged from the
             // previous message.
             switch (mbType){
-                case (int) MessageTypes.Info:
+                case MessageTypes.Info:
                     mainForm.Menu = mbMenuOk;
                     self.lMessageType.Text = MultiLang.LangItem("information");
                     self.lMessageText.Text = text;
                     self.pbIndication.Image = self.InfoIcon;
                     break;
-                case (int) MessageTypes.Warning:
+                case MessageTypes.Warning:
                     mainForm.Menu = mbMenuOk;
                     self.lMessageType.Text = MultiLang.LangItem("warning");
                     self.lMessageText.Text = text;
                     self.pbIndication.Image = self.warningIcon;
                     break;
-                case (int) MessageTypes.Error:
+                case MessageTypes.Error:
                     mainForm.Menu = mbMenuOk;
                     self.lMessageType.Text = MultiLang.LangItem("error");
                     self.lMessageText.Text = text;
                     self.pbIndication.Image = self.ErrorIcon;
                     break;
-                case (int) MessageTypes.Question:
+                case MessageTypes.Question:
                     mainForm.Menu = mbMenuYesNo;
                     self.lMessageType.Text = MultiLang.LangItem("question");
                     self.lMessageText.Text = text;
@@ -235,32 +235,32 @@ namespace ZalviMex
        /// The event backing field is kept private so the static click handlers can test it for null
        /// before raising.
        /// </summary>
-       private MessageBoxClosedHandler q = null;
+       private MessageBoxClosedHandler messageBoxClosed = null;
       public event MessageBoxClosedHandler MessageBoxClosed
       {
          add
          {
             lock (this)
             {
-               this.q += value;
+               this.messageBoxClosed += value;
             }
          }
          remove
          {
             lock (this)
             {
-               this.q -= value;
+               this.messageBoxClosed -= value;
             }
          }
       }
       /// <summary>
-      /// Callers check q for null first; raising with no subscribers would throw here.
+      /// Callers check messageBoxClosed for null first; raising with no subscribers would throw here.
       /// </summary>
       protected virtual void OnMessageBoxClosed(DialogResult dr)
       {
          MessageBoxClosedArgs pArgs = new MessageBoxClosedArgs();
          pArgs.dialogResult = dr;
-         this.q(this, pArgs);
+         this.messageBoxClosed(this, pArgs);
       }
 
    }
