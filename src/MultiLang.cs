@@ -30,10 +30,10 @@ namespace ZalviMex
         }
     public class TagComparer : IComparer {
         int IComparer.Compare(Object x, Object y) {
-            langItem MultiLang_langItem1 = (langItem)x;
-            langItem MultiLang_langItem2 = (langItem)y;
+            langItem item1 = (langItem)x;
+            langItem item2 = (langItem)y;
 
-            return MultiLang_langItem1.tag.CompareTo(MultiLang_langItem2.tag);
+            return item1.tag.CompareTo(item2.tag);
         }
     }
 
@@ -86,7 +86,7 @@ namespace ZalviMex
                 XmlNode root;
                 Stream streamLang;
                 System.Collections.ArrayList AvailableLang = new System.Collections.ArrayList();
-                langs langItem;
+                langs langEntry;
                 System.Collections.ArrayList UserLang = new System.Collections.ArrayList();
                 Stream streamLangFiles = myAssembly.GetManifestResourceStream(NMSpace + ".lang.available.txt");
                 StreamReader srLangFiles = new StreamReader(streamLangFiles);
@@ -95,10 +95,10 @@ namespace ZalviMex
                 string sline;
                 while ((sline = srLangFiles.ReadLine()) != null)
                 {
-                    langItem = new langs();
+                    langEntry = new langs();
                     sline = sline.Trim();
-                    langItem.Location = 0;
-                    langItem.fullFileName = NMSpace + ".lang." + sline;
+                    langEntry.Location = 0;
+                    langEntry.fullFileName = NMSpace + ".lang." + sline;
                     try
                     {
                         streamLang = myAssembly.GetManifestResourceStream(NMSpace + ".lang." + sline);
@@ -112,8 +112,8 @@ namespace ZalviMex
                         {
                             itemsCount = root.ChildNodes.Count;
                         }
-                        langItem.language = root.Attributes["lang"].InnerText;
-                        AvailableLang.Add(langItem);
+                        langEntry.language = root.Attributes["lang"].InnerText;
+                        AvailableLang.Add(langEntry);
                     }
                     catch { }
                 }
@@ -146,13 +146,13 @@ namespace ZalviMex
                                         // come from the built-in resources.
                                         if (node.Attributes["lang"].InnerText != "English" && node.Attributes["appl"].InnerText == LanguageFileID)
                                         {
-                                            langItem = new langs();
-                                            langItem.language = node.Attributes["lang"].InnerText;
-                                            langItem.fullFileName = filePath;
+                                            langEntry = new langs();
+                                            langEntry.language = node.Attributes["lang"].InnerText;
+                                            langEntry.fullFileName = filePath;
                                             // Location 1 tells LoadLang to read from disk rather
                                             // than from the assembly.
-                                            langItem.Location = 1; //from a file
-                                            UserLang.Add(langItem);
+                                            langEntry.Location = 1; //from a file
+                                            UserLang.Add(langEntry);
                                         }
                                     }
                                 }
@@ -183,7 +183,7 @@ namespace ZalviMex
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Message.ToString());
+                MessageBox.Show(e.Message);
             }
         }
 
