@@ -373,11 +373,11 @@ namespace ZalviMex {
 			// ¶óº§ÀÇ »ý¼º 
             Label lbl = new Label();
             lbl.Font = new Font("Verdana", 10, FontStyle.Regular);
-            lbl.Location = new Point((int) hBorder, curHeight);
+            lbl.Location = new Point(hBorder, curHeight);
             lbl.Text = MultiLang.LangItem(ItemName);
             lbl.TextAlign = ContentAlignment.TopLeft;
             Graphics g = this.CreateGraphics();
-            lbl.Width = (int) (ClientSize.Width - hBorder * 2);
+            lbl.Width = ClientSize.Width - hBorder * 2;
             lbl.Height = (int) (g.MeasureString(lbl.Text, lbl.Font).Height * 1.1);
             g.Dispose();
             this.Controls.Add(lbl);
@@ -527,9 +527,9 @@ namespace ZalviMex {
             }
             Label lbl = new Label();
             lbl.Font = new Font("Verdana", 10, FontStyle.Regular);
-            lbl.Location = new Point((int) hBorder, curHeight);
+            lbl.Location = new Point(hBorder, curHeight);
             lbl.Text = "  " + MultiLang.LangItem(entry.name);
-            lbl.Width = (int) (ClientSize.Width - hBorder * 2);
+            lbl.Width = ClientSize.Width - hBorder * 2;
             lbl.TextAlign = ContentAlignment.TopLeft;
             Graphics g = this.CreateGraphics();
             lbl.Height = (int) (g.MeasureString(lbl.Text, lbl.Font).Height * 1.1);
@@ -595,9 +595,9 @@ namespace ZalviMex {
             }
             Label lbl = new Label();
             lbl.Font = new Font("Verdana", 10, FontStyle.Regular);
-            lbl.Location = new Point((int) hBorder, curHeight);
+            lbl.Location = new Point(hBorder, curHeight);
 			lbl.Text = "  " + MultiLang.LangItem(ItemName);
-            lbl.Width = (int) (ClientSize.Width - hBorder * 2);
+            lbl.Width = ClientSize.Width - hBorder * 2;
             lbl.TextAlign = ContentAlignment.TopLeft;
             Graphics g = this.CreateGraphics();
             lbl.Height = (int) (g.MeasureString(lbl.Text, lbl.Font).Height * 1.1);
@@ -630,7 +630,7 @@ namespace ZalviMex {
 				dp.ValueChanged += new EventHandler(ValueChanged);
 			} else
 				dp = (DateTimePicker) entry.control;
-            dp.Location = new Point((int) hBorder, lbl.Size.Height + curHeight);
+            dp.Location = new Point(hBorder, lbl.Size.Height + curHeight);
             dp.Width = ClientSize.Width - hBorder * 2;
             g = this.CreateGraphics();
             dp.Height = (int) (g.MeasureString("1234567890", dp.Font).Height * 1.2);
@@ -679,7 +679,7 @@ namespace ZalviMex {
 				} else {
 					cb = (CheckBox) entry.control;
 				}
-				cb.Location = new Point((int) hBorder, curHeight);
+				cb.Location = new Point(hBorder, curHeight);
 				cb.Width	= ClientSize.Width - hBorder * 2;
 				Graphics g	= this.CreateGraphics();
 				cb.Height	= (int) (g.MeasureString(cb.Text, cb.Font).Height * 1.1);
@@ -961,7 +961,7 @@ namespace ZalviMex {
 				}
 			}
 			if (retValue) {
-				changedXN.InnerText = ((bool)propValue).ToString().ToLower();
+				changedXN.InnerText = propValue.ToString().ToLower();
 			} else {
 				XmlElement myNode = propDoc.CreateElement(propName);
 				myNode.InnerText = propValue.ToString().ToLower();
