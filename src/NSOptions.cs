@@ -88,8 +88,7 @@ namespace ZalviMex {
 			bool languageChanged = false;
 			/// 등록된 컨트롤에 대해서 실행한다. 				
             foreach (CntrlItem ci in changedControls) {
-				string cnType = ci.type; 
-                switch (cnType) {
+                switch (ci.type) {
                     case "date": 
 						setDateValue(ci.name,((DateTimePicker)ci.control).Value);
 						break; 
@@ -153,7 +152,7 @@ namespace ZalviMex {
             pages.Clear();
             configPages.MenuItems.Clear();
 			// Init configure pages menu
-			string pageName;
+			string pageXml;
 			MenuItem mi;
 			XmlDocument xmlDoc =new XmlDocument();
 			xmlDoc.XmlResolver = null;
@@ -164,8 +163,8 @@ namespace ZalviMex {
 			// 차일드 노드의 갯수를 검사한다. 2개 이상이면 실행		
 			if (xl.Count > 1) {
 				foreach (XmlNode node in xl) {
-					pageName = node.OuterXml;
-					pages.Add(pageName);
+					pageXml = node.OuterXml;
+					pages.Add(pageXml);
 	                mi = new MenuItem();
 		            // Every child of the root element is one page; its "name" attribute is the
 		            // language key for both the menu text and the page header, so a page without
@@ -188,8 +187,8 @@ namespace ZalviMex {
 				configPages.Text = MultiLang.LangItem("config_pages");
 			} else {
 				foreach (XmlNode node in xl) {
-					pageName = node.OuterXml;
-					pages.Add(pageName);
+					pageXml = node.OuterXml;
+					pages.Add(pageXml);
 				}
 				configPages.Text = MultiLang.LangItem("cancel");
 				configPages.Click += new EventHandler(miCancel);
@@ -266,8 +265,7 @@ namespace ZalviMex {
 							break;
 					}
 				}
-				ctrlType = type;
-				switch (ctrlType) {
+				switch (type) {
 					// Each builder returns the next free y position; 4 pixels are added as spacing
 					// between items.
 					case "date"				: curHeight = BuildDateItem       (name, curHeight, defValue) + 4;		break;
@@ -541,8 +539,8 @@ namespace ZalviMex {
 				langCombo.DropDownStyle = ComboBoxStyle.DropDownList;
 				langCombo.Font = new Font("Verdana", 10, FontStyle.Regular);
 				entry.control = langCombo;
-				string[] langsAvil = MultiLang.AvailableLanguages();
-				foreach (string lang in langsAvil)
+				string[] availableLangs = MultiLang.AvailableLanguages();
+				foreach (string lang in availableLangs)
 					langCombo.Items.Add(lang);
 				// Preselects the saved or locale-derived language; the height below reads
 				// SelectedItem, so it must match one of the listed languages.
@@ -799,9 +797,8 @@ namespace ZalviMex {
 		private static XmlNode		root;
 
 		public static void Init(string file, string workPath) {
-			string workDir = workPath;
 			// The settings file path is the work path joined with the file name by a backslash.
-			filename = workDir + "\\" + file;
+			filename = workPath + "\\" + file;
 			propDoc = new XmlDocument();
 			propDoc.XmlResolver = null;
 			if (System.IO.File.Exists(filename)) {
