@@ -63,7 +63,7 @@ namespace ZalviMex
 
             lMessageType = new Label();
             lMessageText = new Label();
-            // A smaller font is used on the sp2003 platform so the text fits its smaller screen.
+            // A smaller font is used on a SmartPhone so the text fits its smaller screen.
             if (AlbeDex.Platform == AlbeDex.Platforms.SmartPhone)
             {
                 lMessageType.Font = new Font("Verdana", 9,FontStyle.Bold);
